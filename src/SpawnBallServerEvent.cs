@@ -1,0 +1,9 @@
+using Unity.Entities;
+
+public struct SpawnBallServerEvent : IComponentData
+{
+    /// <summary>
+    /// Chooses which side the next ball is served from.
+    /// </summary>
+    public int PlayerSideToSpawnBall;
+}
