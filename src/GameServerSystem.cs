@@ -23,10 +23,10 @@ partial struct GameServerSystem : ISystem
         var gameServer = SystemAPI.GetSingletonRW<GameServerDataSingleton>();
         
         // check for connection...
-        if (gameServer.ValueRO.state == GameServerDataSingleton.State.NotStarted)
+        if (gameServer.ValueRO.state == GameServerDataSingleton.State.WaitingForPlayers)
         {
             EntityQuery connectedClients = state.EntityManager.CreateEntityQuery(typeof(NetworkStreamInGame));
-            // This fires once, because the state then leaves NotStarted and is never set back
+            // This fires once, because the state then leaves WaitingForPlayers and is never set back
             // here.
             if (connectedClients.CalculateEntityCount() == 2)
             {

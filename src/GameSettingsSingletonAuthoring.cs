@@ -5,6 +5,8 @@ public class GameSettingsSingletonAuthoring : MonoBehaviour
 {
     [SerializeField] private float ballSpawnTime;
     [SerializeField] private int gameOverScore;
+    [SerializeField] private float playerMoveSpeed;
+    [SerializeField] private float playerTurnSpeed;
     /// <summary>
     /// Each marker's position is read as a distance from the origin along a single axis.
     /// </summary>
@@ -27,7 +29,9 @@ public class GameSettingsSingletonAuthoring : MonoBehaviour
                 GameOverScore = authoring.gameOverScore,
                 EndZoneDistance = Mathf.Abs(authoring.endZoneDistance.position.x),
                 CeilingHeight = Mathf.Abs(authoring.ceilingDistance.position.y),
-                PaddleSpawnDistance = Mathf.Abs(authoring.paddleSpawnDistance.position.x)
+                PaddleSpawnDistance = Mathf.Abs(authoring.paddleSpawnDistance.position.x),
+                playerMoveSpeed = authoring.playerMoveSpeed,
+                playerTurnSpeed = authoring.playerTurnSpeed
             });
         }
     }

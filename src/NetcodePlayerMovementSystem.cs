@@ -25,7 +25,7 @@ internal partial struct NetcodePlayerMovementSystem : ISystem
         foreach (var (input, trans) in SystemAPI.Query<RefRO<NetcodePlayerInput>, RefRW<LocalTransform>>().WithAll<Simulate>())
         {
 
-            var move = new float3(input.ValueRO.Horizontal, 0f, input.ValueRO.Vertical);
+            var move = new float3(0f, input.ValueRO.VerticalInput, 0f);
             // Inputs longer than one are normalized, so diagonal (1,1) moves at length 1, not
             // about 1.41; smaller analog input keeps its magnitude.
             if (math.lengthsq(move) > 1f)           // optional clamp
@@ -33,6 +33,8 @@ internal partial struct NetcodePlayerMovementSystem : ISystem
 
             trans.ValueRW.Position +=
             move * settings.playerMoveSpeed * SystemAPI.Time.DeltaTime;
+            trans.ValueRW.Rotation = math.mul(trans.ValueRO.Rotation,
+                quaternion.RotateZ(math.radians(input.ValueRO.RotationInput * settings.playerTurnSpeed * SystemAPI.Time.DeltaTime)));
         }
     }
 }

@@ -193,6 +193,24 @@ namespace Assembly_CSharp_Generated
         {
             [ReadOnly] public BufferTypeHandle<InputBufferData<NetcodePlayerInput>> inputTypeHandle;
             public NativeParallelHashMap<NetworkTick, NetworkTick>.ParallelWriter map;
+
+            /// <summary>
+            /// Records each tick whose input differs from the input of the tick before it.
+            /// </summary>
+            public void Execute(in ArchetypeChunk chunk, int unfilteredChunkIndex, bool useEnabledMask, in v128 chunkEnabledMask)
+            {
+                var serializer = new Assembly_CSharp_Generated_NetcodePlayerInputNetcodePlayerInputInputBufferDataSerializer();
+                var inputBuffers = chunk.GetBufferAccessor(ref inputTypeHandle);
+                for (int i = 0; i < inputBuffers.Length; i++)
+                {
+                    var inputBuffer = inputBuffers[i];
+                    for (int j = 1; j < inputBuffer.Length; j++)
+                    {
+                        if (serializer.CalculateChangeMask(inputBuffer[j], inputBuffer[j - 1]) != 0)
+                            map.TryAdd(inputBuffer[j].Tick, inputBuffer[j].Tick);
+                    }
+                }
+            }
         }
 
     }
