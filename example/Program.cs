@@ -39,6 +39,8 @@ public static class Program
         }
     }
 
+    private static int popups;
+
     private static void Key(ConsoleKey key)
     {
         switch (key)
@@ -51,7 +53,7 @@ public static class Program
             case ConsoleKey.D: Input.Press(KeyCode.D); break;
             case ConsoleKey.R: Click(Scenes.RematchButton); break;
             case ConsoleKey.E: Click(Scenes.ExitButton); break;
-            case ConsoleKey.T: UIPopupManager.Instance?.ShowTextPopup("Hello from " + Environment.ProcessId); break;
+            case ConsoleKey.T: UIPopupManager.Instance?.ShowTextPopup($"Popup {++popups}"); break;
         }
     }
 

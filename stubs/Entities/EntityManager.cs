@@ -274,7 +274,7 @@ namespace Unity.Entities
 
         /// <summary>Ignores enabled bits, as Unity's does: a disabled component still counts as there.</summary>
         public bool IsEmptyIgnoreFilter => entityManager.Match(requirements.Select(r =>
-            new KeyValuePair<Type, QueryMode>(r.Key, r.Value == QueryMode.Disabled ? QueryMode.Present : r.Value == QueryMode.Enabled ? QueryMode.Present : r.Value)).ToList()).Count == 0;
+            new KeyValuePair<Type, QueryMode>(r.Key, r.Value == QueryMode.Absent ? r.Value : QueryMode.Present)).ToList()).Count == 0;
         public bool IsEmpty => Match().Count == 0;
         public int CalculateEntityCount() => Match().Count;
         public NativeArray<Entity> ToEntityArray(Allocator allocator) => new NativeArray<Entity>(Match().ToArray());

@@ -202,6 +202,9 @@ namespace Unity.Entities
             list.AddRange(order);
         }
 
+        /// <summary>A system's state, as Unity's World.Unmanaged.GetExistingSystemState gives it.</summary>
+        public SystemState GetExistingSystemState(Type systemType) => systems.TryGetValue(systemType, out SystemState s) ? s : null;
+
         public T GetExistingSystemManaged<T>() where T : SystemBase => systems.TryGetValue(typeof(T), out SystemState s) ? (T)s.system : null;
 
         public void Update()

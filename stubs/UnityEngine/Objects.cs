@@ -104,7 +104,7 @@ namespace UnityEngine
         {
             if (activeSelf_ == value) return;
             activeSelf_ = value;
-            if (!isAsset && name != "") Console.WriteLine($"[screen] {(value ? "show" : "hide")} {name}");
+            if (!isAsset && !GameObjects.Loading) Console.WriteLine($"[screen] {(value ? "show" : "hide")} {name}");
             if (value) GameObjects.Activate(this);
         }
 

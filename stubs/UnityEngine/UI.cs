@@ -44,7 +44,17 @@ namespace TMPro
 {
     public class TextMeshProUGUI : Behaviour
     {
-        public float alpha { get; set; } = 1f;
+        private float shownAlpha = 1f;
+        /// <summary>Printed at each quarter it passes, so a fade shows without a line a frame.</summary>
+        public float alpha
+        {
+            get => shownAlpha;
+            set
+            {
+                if ((int)(value * 4) != (int)(shownAlpha * 4)) Console.WriteLine($"[screen] {name} alpha {value:0.00}, scale {transform.parent?.localScale.x ?? 1:0.00}");
+                shownAlpha = value;
+            }
+        }
 
         private string current;
         public string text
