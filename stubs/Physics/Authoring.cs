@@ -2,34 +2,33 @@
 using Unity.Entities;
 using Unity.Physics;
 
-namespace UnityEngine
+namespace UnityEngine;
+
+public class BoxCollider : Component
 {
-    public class BoxCollider : Component
-    {
-        public Vector3 size = Vector3.one;
-    }
+    public Vector3 size = Vector3.one;
+}
 
-    public class Rigidbody : Component
-    {
-        public bool isKinematic;
-    }
+public class Rigidbody : Component
+{
+    public bool isKinematic;
+}
 
-    public class BoxColliderBaker : Baker<BoxCollider>
+public class BoxColliderBaker : Baker<BoxCollider>
+{
+    public override void Bake(BoxCollider authoring)
     {
-        public override void Bake(BoxCollider authoring)
-        {
-            Entity entity = GetEntity(TransformUsageFlags.Dynamic);
-            AddComponent(entity, new PhysicsCollider { HalfExtents = authoring.size * 0.5f });
-        }
+        Entity entity = GetEntity(TransformUsageFlags.Dynamic);
+        AddComponent(entity, new PhysicsCollider { HalfExtents = authoring.size * 0.5f });
     }
+}
 
-    public class RigidbodyBaker : Baker<Rigidbody>
+public class RigidbodyBaker : Baker<Rigidbody>
+{
+    public override void Bake(Rigidbody authoring)
     {
-        public override void Bake(Rigidbody authoring)
-        {
-            Entity entity = GetEntity(TransformUsageFlags.Dynamic);
-            AddComponent(entity, new PhysicsVelocity());
-            AddComponent(entity, new PhysicsMass { InverseMass = authoring.isKinematic ? 0 : 1 });
-        }
+        Entity entity = GetEntity(TransformUsageFlags.Dynamic);
+        AddComponent(entity, new PhysicsVelocity());
+        AddComponent(entity, new PhysicsMass { InverseMass = authoring.isKinematic ? 0 : 1 });
     }
 }

@@ -1,4 +1,5 @@
-// Stand-in for the attributes of UnityEngine, UnityEngine.Scripting, Unity.Burst and AOT that the game puts on its code.
+// Stand-in for the attributes of UnityEngine, UnityEngine.Scripting, Unity.Burst and AOT that the game puts on its code,
+// for Unity.Jobs' JobHandle, and for the namespaces the game only names.
 using System;
 
 namespace UnityEngine
@@ -38,4 +39,24 @@ namespace AOT
     {
         public MonoPInvokeCallbackAttribute(Type type) { }
     }
+}
+
+namespace Unity.Jobs
+{
+    public struct JobHandle
+    {
+        public void Complete() { }
+    }
+}
+
+namespace Unity.Collections.LowLevel.Unsafe
+{
+    /// <summary>Only present so that the game's using of this namespace resolves.</summary>
+    public static class UnsafeNamespace { }
+}
+
+namespace Unity.NetCode.LowLevel.Unsafe
+{
+    /// <summary>Only present so that the game's using of this namespace resolves.</summary>
+    public static class UnsafeNamespace { }
 }
