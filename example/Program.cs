@@ -53,7 +53,8 @@ public static class Program
             case ConsoleKey.D: Input.Press(KeyCode.D); break;
             case ConsoleKey.R: Click(Scenes.RematchButton); break;
             case ConsoleKey.E: Click(Scenes.ExitButton); break;
-            case ConsoleKey.T: UIPopupManager.Instance?.ShowTextPopup($"Popup {++popups}"); break;
+            // The popup goes under GameScene's canvas, so it is shown only there.
+            case ConsoleKey.T when CanvasReference.Instance != null: UIPopupManager.Instance.ShowTextPopup($"Popup {++popups}"); break;
         }
     }
 

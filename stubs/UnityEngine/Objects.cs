@@ -184,7 +184,17 @@ public class Transform : Component
     public Transform parent { get; private set; }
     public Vector3 position { get; set; }
     public Vector3 eulerAngles { get; set; }
-    public Vector3 localScale { get; set; } = Vector3.one;
+    private Vector3 scale = Vector3.one;
+    /// <summary>Printed at each quarter it passes, like a text's alpha.</summary>
+    public Vector3 localScale
+    {
+        get => scale;
+        set
+        {
+            if ((int)(value.x * 4) != (int)(scale.x * 4) && !GameObjects.Loading) Console.WriteLine($"[screen] {name} scale {value.x:0.00}");
+            scale = value;
+        }
+    }
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
 

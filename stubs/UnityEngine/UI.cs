@@ -51,7 +51,7 @@ namespace TMPro
             get => shownAlpha;
             set
             {
-                if ((int)(value * 4) != (int)(shownAlpha * 4)) Console.WriteLine($"[screen] {name} alpha {value:0.00}, scale {transform.parent?.localScale.x ?? 1:0.00}");
+                if ((int)(value * 4) != (int)(shownAlpha * 4)) Console.WriteLine($"[screen] {name} alpha {value:0.00}");
                 shownAlpha = value;
             }
         }
