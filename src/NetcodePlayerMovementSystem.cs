@@ -26,8 +26,7 @@ internal partial struct NetcodePlayerMovementSystem : ISystem
         {
 
             var move = new float3(0f, input.ValueRO.VerticalInput, 0f);
-            // Inputs longer than one are normalized, so diagonal (1,1) moves at length 1, not
-            // about 1.41; smaller analog input keeps its magnitude.
+            // Inputs longer than one are normalized; smaller analog input keeps its magnitude.
             if (math.lengthsq(move) > 1f)           // optional clamp
                 move = math.normalize(move);
 

@@ -15,7 +15,7 @@ public struct NativeArray<T> : IEnumerable<T>, IDisposable
     private readonly T[] items;
     public NativeArray(T[] items) { this.items = items; }
     public int Length => items.Length;
-    public T this[int index] { get => items[index]; set => items[index] = value; }
+    public T this[int index] => items[index];
     public void Dispose() { }
     public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)items).GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
@@ -26,7 +26,6 @@ public struct NativeList<T> : IEnumerable<T>, IDisposable
     private readonly List<T> items;
     public NativeList(Allocator allocator) { items = new List<T>(); }
     public int Length => items.Count;
-    public T this[int index] => items[index];
     public void Add(in T item) => items.Add(item);
     public void Dispose() { }
     public List<T>.Enumerator GetEnumerator() => items.GetEnumerator();
@@ -37,7 +36,6 @@ public struct NativeList<T> : IEnumerable<T>, IDisposable
 public class NativeParallelHashMap<TKey, TValue>
 {
     private readonly Dictionary<TKey, TValue> items = new Dictionary<TKey, TValue>();
-    public int Count => items.Count;
     public void Clear() => items.Clear();
     public ParallelWriter AsParallelWriter() => new ParallelWriter { map = this };
 

@@ -24,7 +24,7 @@ public struct Entity : IEquatable<Entity>
     public override string ToString() => $"Entity({Index}:{Version})";
 }
 
-public enum TransformUsageFlags { None = 0, Renderable = 1, Dynamic = 2 }
+public enum TransformUsageFlags { None = 0, Dynamic = 2 }
 
 [Flags]
 public enum WorldFlags { None = 0, Live = 1, Game = 2, GameClient = Game | 4, GameServer = Game | 8 }
@@ -41,8 +41,7 @@ public enum WorldSystemFilterFlags : uint
 public struct ComponentType
 {
     public Type Type;
-    public bool ReadOnlyAccess;
-    public static ComponentType ReadOnly<T>() => new ComponentType { Type = typeof(T), ReadOnlyAccess = true };
+    public static ComponentType ReadOnly<T>() => new ComponentType { Type = typeof(T) };
     public static ComponentType ReadWrite<T>() => new ComponentType { Type = typeof(T) };
     public static implicit operator ComponentType(Type type) => new ComponentType { Type = type };
 }

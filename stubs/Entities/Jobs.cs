@@ -14,7 +14,6 @@ public struct ArchetypeChunk
 {
     internal EntityManager Manager;
     internal List<Entity> Entities;
-    public int Count => Entities.Count;
 
     public BufferAccessor<T> GetBufferAccessor<T>(ref BufferTypeHandle<T> handle)
     {

@@ -48,12 +48,10 @@ public abstract class SystemBase
     internal SystemState state;
     public World World => state.World;
     public EntityManager EntityManager => state.EntityManager;
-    public bool Enabled { get => state.Enabled; set => state.Enabled = value; }
     protected ForEachLambda Entities => new ForEachLambda(EntityManager);
     protected internal virtual void OnCreate() { }
     protected internal abstract void OnUpdate();
     protected internal virtual void OnDestroy() { }
-    protected void RequireForUpdate<T>() => state.RequireForUpdate<T>();
 }
 
 public class ComponentSystemGroup : SystemBase

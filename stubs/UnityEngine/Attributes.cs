@@ -43,10 +43,7 @@ namespace AOT
 
 namespace Unity.Jobs
 {
-    public struct JobHandle
-    {
-        public void Complete() { }
-    }
+    public struct JobHandle { }
 }
 
 namespace Unity.Collections.LowLevel.Unsafe
