@@ -22,8 +22,11 @@ internal static class Netcode
     public static Link LinkOf(Driver driver, Entity connection) => driver.Links.Values.FirstOrDefault(l => l.Connection == connection);
 
     /// <summary>The game's IRpcCommandSerializer for this RPC, if it holds one.</summary>
-    public static Type SerializerOf(Type rpc) => World.Types().FirstOrDefault(t => t.IsValueType &&
-        t.GetInterfaces().Contains(typeof(IRpcCommandSerializer<>).MakeGenericType(rpc)));
+    public static Type SerializerOf(Type rpc) => serializers.TryGetValue(rpc, out Type serializer) ? serializer
+        : serializers[rpc] = World.Types().FirstOrDefault(t => t.IsValueType &&
+            t.GetInterfaces().Contains(typeof(IRpcCommandSerializer<>).MakeGenericType(rpc)));
+
+    private static readonly Dictionary<Type, Type> serializers = new Dictionary<Type, Type>();
 
     public static byte[] Serialize<TSerializer, TRpc>(object value)
         where TRpc : struct, IRpcCommand where TSerializer : struct, IRpcCommandSerializer<TRpc>
