@@ -18,7 +18,7 @@ partial struct BallMovementServerSystem : ISystem
             float3 currentVelocity = physicsVelocity.ValueRO.Linear;
             // An unchanged velocity means no bounce since this system last set it, so there is
             // nothing to adjust.
-            if (ball.ValueRO.LastFrameVelocity.Equals(currentVelocity)) return;
+            if (ball.ValueRO.LastFrameVelocity.Equals(currentVelocity)) continue;
             float3 velocityDirection = math.normalize(currentVelocity);
             // A 90° turn about Z gives a sideways vector in the XY plane, so the two rays start
             // one unit to either side of the ball.

@@ -47,6 +47,9 @@ internal partial struct BallSpawnerSystem : ISystem {
 
                 Random ballRandom = ball.Random;
                 float randomDirection = ballRandom.NextBool() ? ball.StartSpeed : -ball.StartSpeed;
+                // The advanced state goes back into the prefab, so the next ball draws anew.
+                ball.Random = ballRandom;
+                state.EntityManager.SetComponentData(entitiesReferences.BallPrefabEntity, ball);
                 // Kept equal to the linear velocity set below.
                 ball.LastFrameVelocity = new float3(randomDirection, 0f, 0f);
 

@@ -65,13 +65,13 @@ public class GameConnectionManager : MonoBehaviour
         List<World> worldsToDispose = new List<World>();
         foreach (World world in World.All)
         {
-            // Clearing Game leaves only the client-specific bit, and the flags must equal Live
-            // plus that bit exactly.
-            if(world.Flags == (WorldFlags.Live | (WorldFlags.GameClient & ~WorldFlags.Game)))
+            // A client or server world carries all the bits of GameClient or GameServer, among
+            // other flags.
+            if((world.Flags & WorldFlags.GameClient) == WorldFlags.GameClient)
             {
                 worldsToDispose.Add(world);
             }
-            else if(world.Flags == (WorldFlags.Live | (WorldFlags.GameServer & ~WorldFlags.Game)))
+            else if((world.Flags & WorldFlags.GameServer) == WorldFlags.GameServer)
             {
                 worldsToDispose.Add(world);
             }

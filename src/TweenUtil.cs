@@ -35,9 +35,9 @@ public class TweenUtil<T> where T : struct
         // keeping its ease and callbacks.
         if(tween == null || !tween.active)
         {
-            // With constant speed, duration is endValue divided by speed: 200 at 50 per second
-            // gives 4 seconds.
-            float duration = config.UseConstantLerpSpeed ? Convert.ToSingle(endValue) / config.ConstantLerpSpeed : config.LerpDuration;
+            // With constant speed, duration is the distance divided by speed: 0 to 200 at 50 per
+            // second gives 4 seconds.
+            float duration = config.UseConstantLerpSpeed ? math.abs(Convert.ToSingle(endValue) - Convert.ToSingle(currentValue)) / config.ConstantLerpSpeed : config.LerpDuration;
 
             if(typeof(T) == typeof(int))
             {
@@ -66,7 +66,7 @@ public class TweenUtil<T> where T : struct
         }
         else
         {
-            float duration = config.UseConstantLerpSpeed ? Convert.ToSingle(endValue) / config.ConstantLerpSpeed : config.LerpDuration;
+            float duration = config.UseConstantLerpSpeed ? math.abs(Convert.ToSingle(endValue) - Convert.ToSingle(currentValue)) / config.ConstantLerpSpeed : config.LerpDuration;
 
             if(typeof(T) == typeof(int))
             {

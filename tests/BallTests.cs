@@ -19,6 +19,14 @@ public class BallTests
         return server;
     }
 
+    private static World GameStartedServer()
+    {
+        World server = ServerWithScene();
+        server.EntityManager.CreateEntity(typeof(NetworkStreamInGame));
+        Play.SetSingleton(server, new GameServerDataSingleton { state = GameServerDataSingleton.State.GameStarted });
+        return server;
+    }
+
     private static Entity Spawn(World server, Entity prefab, float3 position, float3 velocity = default, float multiplier = 1)
     {
         EntityManager manager = server.EntityManager;
@@ -89,10 +97,8 @@ public class BallTests
     [Fact]
     public void ANewBallIsServedTowardTheSideTheEventNames()
     {
-        World server = ServerWithScene();
+        World server = GameStartedServer();
         EntityManager manager = server.EntityManager;
-        manager.CreateEntity(typeof(NetworkStreamInGame));
-        Play.SetSingleton(server, new GameServerDataSingleton { state = GameServerDataSingleton.State.GameStarted });
         foreach (var (side, direction) in new[] { (1, -1f), (2, 1f) })
         {
             Entity spawnEvent = manager.CreateEntity();
@@ -103,5 +109,27 @@ public class BallTests
             Assert.Empty(Play.All<SpawnBallServerEvent>(server));
             manager.DestroyEntity(ball);
         }
+    }
+
+    [Fact]
+    public void EachFirstBallDrawsItsDirectionAnew()
+    {
+        World server = GameStartedServer();
+        EntityManager manager = server.EntityManager;
+        Entity prefab = Play.Singleton<EntitiesReferences>(server).BallPrefabEntity;
+        var prefabBall = manager.GetComponentData<global::Ball>(prefab);
+        prefabBall.Random = new Unity.Mathematics.Random(12345);
+        manager.SetComponentData(prefab, prefabBall);
+        var directions = new System.Collections.Generic.HashSet<int>();
+        for (int i = 0; i < 2; i++)
+        {
+            // Spawned cleared as a rematch clears it; the timer has run out after the first ball.
+            Play.SetSingleton(server, new BallSpawnerServerSingleton());
+            Play.Until(() => Play.All<global::Ball>(server).Length == 1, 200);
+            Entity ball = Play.All<global::Ball>(server)[0];
+            directions.Add(Math.Sign(Velocity(server, ball).x));
+            manager.DestroyEntity(ball);
+        }
+        Assert.Equal(2, directions.Count);
     }
 }

@@ -63,7 +63,7 @@ public class PopupTests
     }
 
     [Fact]
-    public void ConstantSpeedTakesEndValueOverSpeedSeconds()
+    public void ConstantSpeedTakesDistanceOverSpeedSeconds()
     {
         var tween = new TweenUtil<float>(Config(constantSpeed: true));
         tween.StartLerp(0f, 200f);
@@ -71,5 +71,9 @@ public class PopupTests
         Assert.True(tween.IsLerping);
         Play.Frames(10);
         Assert.False(tween.IsLerping);
+        // Back to zero is as far, so it takes as long.
+        tween.StartLerp(0f);
+        Play.Frames(234);
+        Assert.True(tween.IsLerping);
     }
 }

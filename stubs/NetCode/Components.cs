@@ -133,14 +133,11 @@ public class ClientServerBootstrap : ICustomBootstrap
         return true;
     }
 
-    private const WorldFlags ClientFlag = WorldFlags.GameClient & ~WorldFlags.Game;
-    private const WorldFlags ServerFlag = WorldFlags.GameServer & ~WorldFlags.Game;
+    public static World ClientWorld => World.All.FirstOrDefault(w => (w.Flags & WorldFlags.GameClient) == WorldFlags.GameClient);
+    public static World ServerWorld => World.All.FirstOrDefault(w => (w.Flags & WorldFlags.GameServer) == WorldFlags.GameServer);
 
-    public static World ClientWorld => World.All.FirstOrDefault(w => (w.Flags & ClientFlag) != 0);
-    public static World ServerWorld => World.All.FirstOrDefault(w => (w.Flags & ServerFlag) != 0);
-
-    public static World CreateServerWorld(string name) => Create(name, ServerFlag, WorldSystemFilterFlags.ServerSimulation);
-    public static World CreateClientWorld(string name) => Create(name, ClientFlag, WorldSystemFilterFlags.ClientSimulation);
+    public static World CreateServerWorld(string name) => Create(name, WorldFlags.GameServer, WorldSystemFilterFlags.ServerSimulation);
+    public static World CreateClientWorld(string name) => Create(name, WorldFlags.GameClient, WorldSystemFilterFlags.ClientSimulation);
 
     private static World Create(string name, WorldFlags flag, WorldSystemFilterFlags filter)
     {

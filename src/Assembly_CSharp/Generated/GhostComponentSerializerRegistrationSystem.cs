@@ -53,8 +53,8 @@ namespace Assembly_CSharp.Generated
                         SendTypeOptimization = GhostSendType.AllClients,
                         SendForChildEntities = 0,
                         IsDefaultSerializer = 1,
-                        IsInputComponent = 1,
-                        IsInputBuffer = 0,
+                        IsInputComponent = 0,
+                        IsInputBuffer = 1,
                         IsTestVariant = 0,
                         HasDontSupportPrefabOverridesAttribute = 0,
                     };
