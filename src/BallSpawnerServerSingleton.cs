@@ -3,7 +3,7 @@ using Unity.Entities;
 public struct BallSpawnerServerSingleton : IComponentData
 {
     /// <summary>
-    /// Guards against spawning a second ball while one is already live.
+    /// Set once the match's first ball has spawned, so it spawns only once; a rematch clears it.
     /// </summary>
     public bool Spawned;
 }

@@ -21,8 +21,8 @@ partial struct InitializePlayerClientSystem : ISystem
     public void OnUpdate(ref SystemState state)
     {
         var commandBuffer = new EntityCommandBuffer(Allocator.Temp);
-        // Matches only local ships whose flag is still disabled; enabling it drops them from later
-        // updates, so each ship is coloured once.
+        // Matches only local paddles whose flag is still disabled; enabling it drops them from later
+        // updates, so each paddle is coloured once.
         foreach (var (isInitialized, entity) in SystemAPI.Query<EnabledRefRW<IsPlayerInitialized>>().WithDisabled<IsPlayerInitialized>().WithAll<GhostOwnerIsLocal>().WithEntityAccess())
         {
             isInitialized.ValueRW = true;

@@ -12,7 +12,7 @@ public struct OnConnectedEvent : IComponentData
 }
 
 /// <summary>
-/// Server-side counterpart of GameScoreRpc with the same fields.
+/// Client-side counterpart of GameScoreRpc with the same fields.
 /// </summary>
 public struct OnPointScoredEvent : IComponentData
 {

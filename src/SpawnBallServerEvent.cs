@@ -3,7 +3,7 @@ using Unity.Entities;
 public struct SpawnBallServerEvent : IComponentData
 {
     /// <summary>
-    /// Chooses which side the next ball is served from.
+    /// Chooses which side the next ball is served toward.
     /// </summary>
     public int PlayerSideToSpawnBall;
 }
