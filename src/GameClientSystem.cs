@@ -30,9 +30,9 @@ internal partial struct GameClientSystem : ISystem
         foreach (var onConnectedEvent in SystemAPI.Query<RefRO<OnConnectedEvent>>())
         {
             // With several connection events in one update, the last one wins.
-            var gameClientDataSingletons = SystemAPI.GetSingletonRW<GameClientDataSingleton>();
+            var gameClientDataSingleton = SystemAPI.GetSingletonRW<GameClientDataSingleton>();
             
-            gameClientDataSingletons.ValueRW.ClientId = onConnectedEvent.ValueRO.ConnectionId;
+            gameClientDataSingleton.ValueRW.ClientId = onConnectedEvent.ValueRO.ConnectionId;
         }
         
         foreach (var (hostGameStartedRpc, entity) in SystemAPI.Query<RefRO<GameStartedRpc>>()

@@ -53,7 +53,6 @@ public class GameConnectionManager : MonoBehaviour
         // Requests a disconnect on every connection entity found in the default world.
         for (int i = 0; i < networkIds.Length; i++)
         {
-            entityManager = World.DefaultGameObjectInjectionWorld.EntityManager;
             entityManager.AddComponent<NetworkStreamRequestDisconnect>(networkEntities[i]);
         }
 
