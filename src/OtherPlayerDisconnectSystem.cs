@@ -28,7 +28,7 @@ public partial class OtherPlayerDisconnectSystem : SystemBase
         // a single event, and new connections raise none.
         if (numberOfConnections < lastNumberOfConnections)
         {
-            Debug.Log($"Other player disconnected");
+            Debug.Log("Other player disconnected");
             // Creates an entity that holds this event
             EntityManager.CreateEntity(typeof(OtherPlayerDisconnectEvent));
         }
